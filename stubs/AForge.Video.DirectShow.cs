@@ -70,8 +70,9 @@ namespace AForge.Video.DirectShow
                 var capabilities = new List<VideoCapabilities>();
                 foreach (var mode in parts[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    var size = mode.Split('@')[0].Split('x');
-                    capabilities.Add(new VideoCapabilities(new Size(int.Parse(size[0]), int.Parse(size[1])), int.Parse(mode.Split('@')[1])));
+                    var sizeAndRate = mode.Split('@');
+                    var size = sizeAndRate[0].Split('x');
+                    capabilities.Add(new VideoCapabilities(new Size(int.Parse(size[0]), int.Parse(size[1])), int.Parse(sizeAndRate[1])));
                 }
                 devices.Add(new FilterInfo(parts[0].Trim(), capabilities.ToArray()));
             }
