@@ -20,9 +20,9 @@ namespace VALMEBEX.IceLink.WebRTC.AForge
         /// </summary>
         public override bool MirrorPreview
         {
-            get { return Preview.Mirror; }
-            // The flag and the live preview are set together, so the value read back matches until
-            // the next waiting image.
+            get { return ShouldMirrorPreview; }
+            // The flag and the live preview are set together; the flag is read back, as the
+            // waiting image overwrites Preview.Mirror.
             set { ShouldMirrorPreview = value; Preview.Mirror = value; }
         }
 

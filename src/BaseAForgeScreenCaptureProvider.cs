@@ -87,6 +87,11 @@ namespace VALMEBEX.IceLink.WebRTC.AForge
                 bitmap = new Bitmap(bitmap, new Size(scaledWidth, scaledHeight));
             }
             ProcessFrame(bitmap);
+            // A bitmap scaled above belongs to this handler and is released once processed.
+            if (bitmap != e.Frame)
+            {
+                bitmap.Dispose();
+            }
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace VALMEBEX.IceLink.WebRTC.AForge
         /// </summary>
         public override bool MirrorPreview
         {
-            get { return Preview.Mirror; }
+            get { return ShouldMirrorPreview; }
             // The flag is recorded as well as applied, because RenderPreviewBitmap resets
             // Preview.Mirror on every call.
             set { ShouldMirrorPreview = value; Preview.Mirror = value; }
