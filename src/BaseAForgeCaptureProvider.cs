@@ -95,13 +95,13 @@ namespace VALMEBEX.IceLink.WebRTC.AForge
 
                 // The preview gets its own copy so each side can be blanked on its own. The clone
                 // is taken after the step above, so it carries any blanking already done.
-                var dontChangeFrame = (Bitmap)frame.Clone();;
+                var previewFrame = (Bitmap)frame.Clone();
 
                 // Only the preview copy is blanked here, and the outgoing frame is left as
                 // captured.
                 if (!IsMuted && IsPreviewMuted)
                 {
-                    BlackOutFrame(dontChangeFrame);
+                    BlackOutFrame(previewFrame);
                 }
                 else if (IsMuted && !IsPreviewMuted)
                 {
@@ -112,7 +112,7 @@ namespace VALMEBEX.IceLink.WebRTC.AForge
 
                 // The preview is rendered before the frame is converted and raised. If the render
                 // throws, no frame is raised for this capture.
-                RenderPreviewBitmap(dontChangeFrame, false);
+                RenderPreviewBitmap(previewFrame, false);
 
                 var buffer = ImageUtility.BitmapToBuffer(frame);
                 RaiseFrame(buffer);
